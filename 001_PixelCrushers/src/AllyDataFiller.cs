@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Ally list filler; all behaviour comes from PnjDataFiller.
+/// </summary>
+public class AllyDataFiller : PnjDataFiller {
+
+}
