@@ -292,7 +292,7 @@ public class GrimoireController : GrimoireView
         foreach (GameObject card in allCards) {
             // Only objet, epique and mythique cards are listed. SelectFoodSheet checks the same
             // three types before casting to FoodCardDatas.
-            if ((card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.objet || card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.epique || card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.mythique)) {
+            if ((card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.classique || card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.epique || card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.mythique)) {
                 // Only food cards
                 GameObject listItem = Instantiate(ListItemPrefab);
                 listItem.transform.SetParent(FoodFileList, false);
@@ -498,7 +498,7 @@ public class GrimoireController : GrimoireView
         foreach (GameObject card in allCards) {
             if(card.GetComponent<Card>().datas.nom == name)
             {
-                if ((card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.objet || card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.epique || card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.mythique))
+                if ((card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.classique || card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.epique || card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.mythique))
                 {
                     // The cast needs the card data to be FoodCardDatas. The type check above is
                     // meant to guarantee that.

@@ -143,7 +143,7 @@ public class GrimoireControllerV2 : MonoBehaviour {
 		List<string> mythicCards = new List<string>();
 
 		foreach(GameObject card in cards) {
-			if(card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.normal) {
+			if(card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.classique) {
 				mundaneCards.Add(card.GetComponent<Card>().datas.nom);
 			} else if(card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.epique) {
 				epicCards.Add(card.GetComponent<Card>().datas.nom);
@@ -272,7 +272,7 @@ public class GrimoireControllerV2 : MonoBehaviour {
 
 		foreach(GameObject card in cards) {
 			if(card.GetComponent<Card>().datas.nom == name) {
-				if(card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.normal
+				if(card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.classique
 				 || card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.epique
 				 || card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.mythique) {
 					FoodCardDatas foodCard = (FoodCardDatas)card.GetComponent<Card>().datas;

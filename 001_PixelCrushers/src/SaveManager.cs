@@ -313,9 +313,8 @@ using PixelCrushers.DialogueSystem;
         /// <param name="sender"></param>
         private void SavePointsHandler(GameEvent evt, System.Object sender)
         {
-            // Only these event names pass the filter and remove the listener; a "PointsSaved"
-            // event would be ignored.
-            if (evt.eventName != "PontsSaved" && evt.eventName != "SavePointsError")
+            // Only the points-save result events pass the filter and remove the listener.
+            if (evt.eventName != "PointsSaved" && evt.eventName != "SavePointsError")
             {
                 return;
             }

@@ -64,7 +64,7 @@ public class TurnWindowUI : MonoBehaviour
         if (messageReceiver)
             messageReceiver.SendMessage("RoundStarted");
 
-        GameManager.BroadcastGameEvent(new GameEvent(GameEventListener.stringEvents.BeginTurn.ToString()));
+        GameManager.BroadcastGameEvent(new GameEvent(GameEventListener.stringEvents.BeginTurn.ToString()), gameObject);
     }
     #endregion
 

@@ -50,8 +50,7 @@ public class WorldLighning : MonoBehaviour
         savedefaultReflectionMode = RenderSettings.defaultReflectionMode;
         savedefaultReflectionResolution = RenderSettings.defaultReflectionResolution;
         saveflareFadeSpeed = RenderSettings.flareFadeSpeed;
-        // Holds the value of flareFadeSpeed, so flareStrength itself is never saved.
-        saveflareStrength = RenderSettings.flareFadeSpeed;
+        saveflareStrength = RenderSettings.flareStrength;
         savefog = RenderSettings.fog;
         savefogColor = RenderSettings.fogColor;
         savefogDensity = RenderSettings.fogDensity;
@@ -76,8 +75,7 @@ public class WorldLighning : MonoBehaviour
         RenderSettings.defaultReflectionMode = savedefaultReflectionMode;
         RenderSettings.defaultReflectionResolution = savedefaultReflectionResolution;
         RenderSettings.flareFadeSpeed = saveflareFadeSpeed;
-        // Writes flareFadeSpeed again, so flareStrength itself is never restored.
-        RenderSettings.flareFadeSpeed = saveflareStrength;
+        RenderSettings.flareStrength = saveflareStrength;
         RenderSettings.fog = savefog;
         RenderSettings.fogColor = savefogColor;
         RenderSettings.fogDensity = savefogDensity;
