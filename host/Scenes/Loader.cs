@@ -7,7 +7,14 @@ public static partial class Scenes
     public static void Register()
     {
         Engine.Scenes["Loader"] = Loader;
+        RegisterPrefabs();
         RegisterMenus();
+        RegisterLogin();
+        RegisterWorld();
+        RegisterHud();
+        RegisterGrimoire();
+        RegisterFight();
+        RegisterKitchen();
         Build.Art("Sprites/Icon-attention", "Sprites/Icon-question");
         Build.Prefab("Host/PopupOneButton", go => Popup(go, false));
         Build.Prefab("Host/PopupTwoButtons", go => Popup(go, true));
@@ -42,9 +49,7 @@ public static partial class Scenes
         datas.enemiesDatas = Build.Assets<EnemyDatas>("ContentData/Enemies");
         datas.gameCards = Build.Assets<CardDatas>("ContentData/Cards");
         datas.nutriSheets = Build.Assets<NutriSheet>("ContentData/NutriSheets");
-
-        GameObject dialogue = Build.Path("Dialogue Manager", false);
-        Build.Add<PixelCrushers.DialogueSystem.DialogueSystemController>(dialogue);
+        Build.Add<PixelCrushers.DialogueSystem.DialogueSystemController>(managers);
     }
 
     /// <summary>The popup prefabs: a logo, a title, a text and one or two buttons calling the popup.</summary>
