@@ -225,6 +225,8 @@ public class LevelManager : MonoBehaviour {
 		yield return new WaitForSeconds(0.5f);
 		Singleton<GameManager>.Instance.FadeManager.FadeIn(1);
 		yield return new WaitForSeconds(1.1f);
+
+		ControlConversation();
 	}
 
 	public void EnterKitchenFull () {

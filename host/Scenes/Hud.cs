@@ -8,10 +8,9 @@ public static partial class Scenes
     static void RegisterHud()
     {
         Build.Art(MapArt);
-        Build.Art("Host/ActionIndicator/Background", "Host/ActionIndicator/Authorized", "Host/ActionIndicator/Forbidden", "Host/ActionIndicator/Running");
         Build.Prefab("prefabs/Engine/ActionIndicator", go =>
         {
-            Build.Add<Canvas>(go);
+            Build.Add<Canvas>(go).renderMode = RenderMode.WorldSpace;
             Build.Add<Image>(go, "Button");
             Build.Add<Image>(go, "Button/Image");
         });
@@ -26,14 +25,16 @@ public static partial class Scenes
         GameObject hud = Build.Path("HUD");
         Build.Add<Canvas>(hud);
         Build.Add<PixelCrushers.DialogueSystem.LuaConsole>(hud);
-        Build.Text(Build.Button(hud, "Save", null).gameObject, "Text", "Save");
-        Build.Text(Build.Button(hud, "Load", null).gameObject, "Text", "Load");
+        // The debug tools: HUDController wires Save, Load and Quit, and hides them with Fps and the Lua console.
+        Build.Button(hud, "Save", null);
+        Build.Button(hud, "Load", null);
         Build.Add<CanvasGroup>(Build.Button(hud, "Quit", null).gameObject);
-        Build.Text(hud, "Fps", "60 FPS");
+        Build.Text(hud, "Fps");
         Build.Add<CanvasGroup>(Build.Button(hud, "GrimoireButton", null).gameObject);
         Build.Add<CanvasGroup>(Build.Button(hud, "Deck", null).gameObject);
         Build.Add<Image>(hud, "Deck/Image");
 
+        // The tooltips TooltipManager finds by name: a CanvasGroup faded in and out, and a child Text.
         GameObject tooltip = Build.Child(hud, "DeckTooltip");
         Build.Add<CanvasGroup>(tooltip).alpha = 0f;
         Build.Text(tooltip, "Text");
@@ -53,8 +54,8 @@ public static partial class Scenes
         Sprite[] sprites = System.Array.ConvertAll(MapArt, p => Resources.Load(p) as Sprite);
         (map.coeur, map.grotte, map.forest, map.montagne, map.archipel) = (sprites[0], sprites[1], sprites[2], sprites[3], sprites[4]);
 
-        // GrimoireV2(hud);
-        // Build.Button(hud, "GrimoireButton", hud.transform.Find("Grimoire_V2").GetComponent<GrimoireControllerV2>().Open);
+        GrimoireV2(hud);
+        Build.Button(hud, "GrimoireButton", hud.transform.Find("Grimoire_V2").GetComponent<GrimoireControllerV2>().Open);
         Build.Add<HUDController>(hud);
     }
 }

@@ -69,6 +69,7 @@ public static partial class Scenes
             Build.Add<Image>(s, "Info/Icons/ActiveSave");
             Build.Add<Image>(s, "Info/Icons/InactiveSave");
             Build.Text(s, "Info/EmptyMessage", "Vide");
+            Build.Text(s, "Info/StatsCards/NumberCards");
             Build.Text(s, "Info/StatsCards/NumberCards/StatsTime/NumberTime");
             Build.Button(s, "Delete_Button_1", () => load.Delete(slot));
         }

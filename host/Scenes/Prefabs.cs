@@ -14,6 +14,7 @@ public static partial class Scenes
     {
         go.tag = "Card";
         Build.Add<CanvasGroup>(go);
+        Build.Add<Image>(go);
         Build.Add<Image>(go, "rig/Front");
         Build.Add<Image>(go, "rig/Back");
         Build.Text(go, "rig/Front/desc/bgtitle/Title");
