@@ -11,18 +11,6 @@ public class GrimoireTests
 {
     const string Book = "HUD/Grimoire_V2/Book/";
 
-    /// <summary>A new game in slot 1, in the centre level.</summary>
-    internal static void NewGame()
-    {
-        Play.Boot();
-        Play.Click("MainScreen/ScreenGroup/Play");
-        Play.Assert(Engine.RunUntil(() => Application.loadedLevelName == "LoadScreen", 10), "load screen");
-        Engine.Run(1);
-        Play.Click("LoadScreen/ScreenGroup/Slot1/Info");
-        Play.Assert(Engine.RunUntil(() => Application.loadedLevelName == LevelManager.CENTERLEVELSCENENAME, 10), "world");
-        Engine.Run(0.5f);
-    }
-
     static string List(string tab, string list = "") => Book + tab + "/Left/Scroll/Viewport/Content" + list;
 
     static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
@@ -42,7 +30,7 @@ public class GrimoireTests
     [Fact]
     public void GrimoireV2ShowsTheIntroTheTabsListsAndDetailsClosesAndGoesBackToTheMainMenu()
     {
-        NewGame();
+        Play.NewGame();
         QuestManager quests = GameManager.Instance.QuestManager;
         quests.NotifyQuestsOfPurchase("Carotte");
         quests.NotifyQuestsOfKillMonster("Mully Mystique");

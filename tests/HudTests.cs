@@ -14,12 +14,7 @@ public class HudTests
     /// <summary>A new game from the first slot, in the centre level after its fade-in; returns the HUD.</summary>
     Transform NewGame()
     {
-        Play.Boot();
-        Play.Click("MainScreen/ScreenGroup/Play");
-        Play.Assert(Engine.RunUntil(() => Application.loadedLevelName == "LoadScreen", 10), "load screen");
-        Play.Click("LoadScreen/ScreenGroup/Slot1/Info");
-        Play.Assert(Engine.RunUntil(() => Application.loadedLevelName == LevelManager.CENTERLEVELSCENENAME, 10), "world");
-        Engine.Run(2);
+        Play.NewGame();
         GameManager.gameEventHandler += (e, s) => _events.Add(e.eventName);
         return GameObject.Find("HUD").transform;
     }

@@ -24,22 +24,10 @@ public class KitchenTests
         return names;
     }
 
-    /// <summary>A new game in slot 1, in the centre level.</summary>
-    static void NewGame()
-    {
-        Play.Boot();
-        Play.Click("MainScreen/ScreenGroup/Play");
-        Play.Assert(Engine.RunUntil(() => Application.loadedLevelName == "LoadScreen", 10), "load screen");
-        Engine.Run(1);
-        Play.Click("LoadScreen/ScreenGroup/Slot1/Info");
-        Play.Assert(Engine.RunUntil(() => Application.loadedLevelName == LevelManager.CENTERLEVELSCENENAME, 10), "world");
-        Engine.Run(3);
-    }
-
     /// <summary>A new game, the grimoire given, then the HUD's deck button: waits in the kitchen for the fade-in to end.</summary>
     static void Enter()
     {
-        NewGame();
+        Play.NewGame();
         Lua.Run("PlayerOwnGrimoire(true)");
         Play.Click("HUD/Deck");
         Play.Assert(Engine.RunUntil(() => Application.loadedLevelName == "Kitchen", 10), "kitchen");
@@ -85,7 +73,7 @@ public class KitchenTests
     [Fact]
     public void TheDeckButtonOpensTheKitchenOnceAndOnlyWithTheGrimoireAndQuittingGoesBackWithTheCardsPutAway()
     {
-        NewGame();
+        Play.NewGame();
         Play.Click("HUD/Deck");
         Engine.Run(3);
         Assert.False(Game.inKitchen);
@@ -252,7 +240,7 @@ public class KitchenTests
     [Fact]
     public void InDeckOnlyModeTheKitchenTabIsGoneAndTheCurrentDeckOpens()
     {
-        NewGame();
+        Play.NewGame();
         Player._ownGrimoire = true;
         Player.CurrentDeckId = 2;
         Game.LevelManager.EnterKitchen(true);

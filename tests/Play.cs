@@ -21,6 +21,18 @@ public static class Play
         return dir;
     }
 
+    /// <summary>Boots, starts a new game on the first slot and waits in the centre level until the fade-in is over.</summary>
+    public static void NewGame()
+    {
+        Boot();
+        Click("MainScreen/ScreenGroup/Play");
+        Assert(Engine.RunUntil(() => Application.loadedLevelName == "LoadScreen", 10), "load screen");
+        Engine.Run(1);
+        Click("LoadScreen/ScreenGroup/Slot1/Info");
+        Assert(Engine.RunUntil(() => Application.loadedLevelName == LevelManager.CENTERLEVELSCENENAME, 10), "world");
+        Engine.Run(3);
+    }
+
     public static void Click(string path) => GameObject.Find(path).GetComponent<Button>().onClick.Invoke();
 
     public static void Assert(bool condition, string what)

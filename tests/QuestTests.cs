@@ -10,7 +10,7 @@ public class QuestTests
     [Fact]
     public void GoalsAdvanceGroupByGroupThroughPurchasesKillsAndTalksAndTheirUpdateChangesTheQuestOnce()
     {
-        GrimoireTests.NewGame();
+        Play.NewGame();
         QuestManager quests = Singleton<GameManager>.Instance.QuestManager;
 
         // A later group waits for the earlier one: no kill counts before the chase's card, no apple before Gaspard.

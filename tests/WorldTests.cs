@@ -15,18 +15,6 @@ public class WorldTests
     static Transform Find(string path) => path.Contains('/')
         ? Find(path.Split('/')[0]).Find(path.Substring(path.IndexOf('/') + 1)) : Tools.GameObjectHardFind(path).transform;
 
-    /// <summary>Boots, starts a new game on the first slot and waits in the centre level for the fade-in.</summary>
-    static void NewGame()
-    {
-        Play.Boot();
-        Play.Click("MainScreen/ScreenGroup/Play");
-        Play.Assert(Engine.RunUntil(() => Application.loadedLevelName == "LoadScreen", 10), "load screen");
-        Engine.Run(1f);
-        Play.Click("LoadScreen/ScreenGroup/Slot1/Info");
-        Play.Assert(Engine.RunUntil(() => Application.loadedLevelName == LevelManager.CENTERLEVELSCENENAME, 10), "world");
-        Engine.Run(3f);
-    }
-
     /// <summary>A left click (held one frame) where the main camera sees a world point.</summary>
     static void Click(Vector3 world)
     {
@@ -58,7 +46,7 @@ public class WorldTests
     [Fact]
     public void AClickOnTheGroundWalksThereAndAClickOnGaspardStopsInFrontFacesHimAndTalks()
     {
-        NewGame();
+        Play.NewGame();
         GameObject indicator = Player.GetComponent<TargetFinder>()._destinationIndicator;
         Click(new Vector3(-3f, 0f, -3f));
         Assert.True(indicator.activeSelf);
@@ -77,7 +65,7 @@ public class WorldTests
     [Fact]
     public void NoMoveInAConversationOrFrozenACancelStopsAMoveAndAClickableStopsOneInFrontByDefault()
     {
-        NewGame();
+        Play.NewGame();
         Click(Find("Cuisine").position + Vector3.up * 0.5f);
         Engine.Run(4f);
         Near(AtKitchen, Player.position);
@@ -106,7 +94,7 @@ public class WorldTests
     [Fact]
     public void LuaWalksGaspardWhoStaysThereAfterALevelChangeAndALoad()
     {
-        NewGame();
+        Play.NewGame();
         Lua.Run("MoveTo('Gaspard', 'GaspardPlace', 'Variable[\"Arrive\"] = true')");
         Assert.True(Engine.RunUntil(() => DialogueLua.GetVariable("Arrive").AsBool, 5));
         Near(Place, Find("Gaspard").position);
@@ -134,7 +122,7 @@ public class WorldTests
     [Fact]
     public void WalkingIntoThePickupGivesItsCardOnceAndItStaysTakenAfterALevelChangeAndALoad()
     {
-        NewGame();
+        Play.NewGame();
         Assert.False(Owned("Croissant"));
         Click(new Vector3(0f, 0f, 6f));
         Engine.Run(2.5f);
@@ -161,7 +149,7 @@ public class WorldTests
     [Fact]
     public void UnlockCardWithSpawnCardsDropsPickupsAtTheDropSlotsThatComeBackAfterALevelChange()
     {
-        NewGame();
+        Play.NewGame();
         Game.spawnCards = true;
         Vector3[] drops = Enumerable.Range(0, 5).Select(i => Player.Find("Drop" + i).position).ToArray();
         Lua.Run("UnlockCard('Chocolat')");
@@ -192,7 +180,7 @@ public class WorldTests
     [Fact]
     public void TheFightZoneRollsOnlyWhileThePlayerStaysInsideWithTheHudShown()
     {
-        NewGame();
+        Play.NewGame();
         Click(new Vector3(-9f, 0f, 0f));
         Assert.True(Engine.RunUntil(() => Player.position.x < -7f, 4));
         Click(Vector3.zero);
@@ -223,7 +211,7 @@ public class WorldTests
     [Fact]
     public void EveryLuaToolsFunctionRunsUntilDisabledAndAListenerRunsItsLuaOnItsEvent()
     {
-        NewGame();
+        Play.NewGame();
         Assert.True(AllRegistered(true));
         Assert.True(Lua.Run("return SetActive('CardTrigger_Croissant', false)").AsBool);
         Assert.False(Shown(Pickup));
@@ -286,7 +274,7 @@ public class WorldTests
     [Fact]
     public void GaspardsLinesAreTypedInTheGameDialogueUiAndTheFightEntryEntersTheArena()
     {
-        NewGame();
+        Play.NewGame();
         GameObject bubble = Find(Bubble).gameObject;
         Assert.False(bubble.activeSelf); // the override controls are hidden at start
         Click(Find("Gaspard").position + Vector3.up);
@@ -319,7 +307,7 @@ public class WorldTests
     [Fact]
     public void QuestGoalsOfALaterGroupAreCheckedOnlyOnceTheEarlierGroupIsComplete()
     {
-        NewGame();
+        Play.NewGame();
         // "Premiers pas": goal 0 (group 0) now waits for Mully to be known; goal 1 (group 1) has no variable.
         DialogueLua.SetQuestField("Premiers pas", "Goal0VarName", "ConnaitMully Mystique");
         DialogueLua.SetQuestField("Premiers pas", "Goal1VarName", "");
@@ -338,7 +326,7 @@ public class WorldTests
     [Fact]
     public void TheKitchenAndSavePointTriggersSendTheirMessagesToTheGameManager()
     {
-        NewGame();
+        Play.NewGame();
         Lua.Run("Variable['Marqueur'] = 42");
         Click(new Vector3(-8f, 0f, 8f));
         Engine.Run(4f);

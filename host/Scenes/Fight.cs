@@ -1,7 +1,6 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Slot = CardSlotType.SlotTypes;
+using FightSlot = CardSlotType.SlotTypes;
 
 public static partial class Scenes
 {
@@ -22,7 +21,7 @@ public static partial class Scenes
         });
     }
 
-    static GameObject At(string path, Vector3 position)
+    static GameObject FightAt(string path, Vector3 position)
     {
         GameObject go = Build.Path(path, false);
         go.transform.position = position;
@@ -35,14 +34,13 @@ public static partial class Scenes
     /// </summary>
     static void Fight()
     {
-        GameObject cam = At("Main Camera", new Vector3(0f, 2f, -8f));
+        GameObject cam = FightAt("Main Camera", new Vector3(0f, 2f, -8f));
         cam.tag = "MainCamera";
         Build.Add<Camera>(cam);
-        At("Zoom", new Vector3(0f, 2f, -8f));
-        At("ZoomEnemy", new Vector3(2f, 1.5f, -3f));
-        At("DeZoom", new Vector3(0f, 3f, -7f));
-        At("EscapePoint", new Vector3(-10f, 0f, 0f));
-        Build.Add<EventSystem>("EventSystem");
+        FightAt("Zoom", new Vector3(0f, 2f, -8f));
+        FightAt("ZoomEnemy", new Vector3(2f, 1.5f, -3f));
+        FightAt("DeZoom", new Vector3(0f, 3f, -7f));
+        FightAt("EscapePoint", new Vector3(-10f, 0f, 0f));
         Build.Add<LuaTools>(Build.Path("LuaTools", false));
 
         FightManager fight = Build.Add<FightManager>(Build.Path("FightManager", false));
@@ -51,23 +49,23 @@ public static partial class Scenes
         fight.eastMap = Build.Path("Landscape/EastMap", false);
         fight.southMap = Build.Path("Landscape/SouthMap", false);
         fight.westMap = Build.Path("Landscape/WestMap", false);
-        fight.playerSpawnPoint = At("Landscape/Characters/PlayerSpawnPoint", new Vector3(-2f, 0f, 0f)).transform;
-        fight.enemySpawnPoint = At("Landscape/Characters/EnemySpawnPoint", new Vector3(2f, 0f, 0f)).transform;
+        fight.playerSpawnPoint = FightAt("Landscape/Characters/PlayerSpawnPoint", new Vector3(-2f, 0f, 0f)).transform;
+        fight.enemySpawnPoint = FightAt("Landscape/Characters/EnemySpawnPoint", new Vector3(2f, 0f, 0f)).transform;
         fight.enemySpawnPoint.rotation = Quaternion.Euler(0f, 180f, 0f);
         Build.Path("Landscape/Characters/ExplosionPoint", false);
 
         GameObject canvas = fight.fightCanvas = Build.Path("Canvas");
         Build.Add<Canvas>(canvas);
-        Build.Add<CardSlotType>(canvas).slotType = Slot.inAir;
+        Build.Add<CardSlotType>(canvas).slotType = FightSlot.inAir;
         fight.infos = Build.Child(canvas, "Infos");
         Build.Add<CanvasGroup>(fight.infos);
         Build.Text(fight.infos, "Text");
         fight.infos.SetActive(false);
-        Gauge(Build.Add<CanvasGroup>(canvas, "Enemy").gameObject);
+        FightGauge(Build.Add<CanvasGroup>(canvas, "Enemy").gameObject);
 
         GameObject ui = Build.Child(canvas, "FightUI");
         ui.transform.localPosition = new Vector3(0f, -800f, 0f); // ShowInterface brings it in
-        Gauge(Build.Child(ui, "Player"));
+        FightGauge(Build.Child(ui, "Player"));
         Build.Add<Image>(ui, "DropZone");
         Build.Button(ui, "DropZone/Escape", fight.Escape);
         Build.Button(ui, "DropZone/Victory", fight.CheatKillEnemy);
@@ -79,15 +77,15 @@ public static partial class Scenes
         Build.Text(cursor, "Text");
         foreach (string time in new[] { "Morning", "Noon", "Afternoon", "Evening" })
         {
-            Build.Add<CardSlotType>(ui, "Context/HorizontalList/" + time + "/Card/Background").slotType = Slot.Context;
+            Build.Add<CardSlotType>(ui, "Context/HorizontalList/" + time + "/Card/Background").slotType = FightSlot.Context;
             Build.Child(ui, "Context/HorizontalList/" + time + "/CursorSupport");
         }
 
-        Build.Add<CardSlotType>(ui, "PlayerCards/Deck/Background").slotType = Slot.Deck;
+        Build.Add<CardSlotType>(ui, "PlayerCards/Deck/Background").slotType = FightSlot.Deck;
         Build.Text(ui, "PlayerCards/Deck/Counter/Text");
-        Build.Add<CardSlotType>(ui, "PlayerCards/DiscardPile/Picto").slotType = Slot.Discard;
+        Build.Add<CardSlotType>(ui, "PlayerCards/DiscardPile/Picto").slotType = FightSlot.Discard;
         for (int i = 1; i <= 3; i++)
-            Build.Add<CardSlotType>(ui, "PlayerCards/Hand/Card" + i + "/Background").slotType = Slot.PlayerHand;
+            Build.Add<CardSlotType>(ui, "PlayerCards/Hand/Card" + i + "/Background").slotType = FightSlot.PlayerHand;
         Build.Button(ui, "PlayerCards/FinishRound", fight.RoundFinish);
 
         GameObject meters = Build.Child(ui, "Nutrimeters");
@@ -101,39 +99,39 @@ public static partial class Scenes
         Build.Add<NutrimetersUI>(meters).fightManager = fight;
 
         GameObject windows = Build.Child(ui, "Windows");
-        GameObject round = Window(windows, "RoundWindow", true);
+        GameObject round = FightWindow(windows, "RoundWindow", true);
         Build.Add<Image>(round);
         TurnWindowUI turn = Build.Add<TurnWindowUI>(round);
         Build.Text(round, "Background/Title");
         Build.Button(round, "Background/Start", turn.OnClickStart);
 
-        GameObject victory = Window(windows, "VictoryWindow");
+        GameObject victory = FightWindow(windows, "VictoryWindow");
         VictoryWindowUI victoryUI = Build.Add<VictoryWindowUI>(victory);
         Build.Text(victory, "Background/Description");
-        Continue(victory, victoryUI.OnClickContinue, fight.OnValidVictory);
-        GameObject defeat = Window(windows, "DefeatWindow");
-        Continue(defeat, Build.Add<DefeatWindowUI>(defeat).OnClickContinue, fight.OnValidDefeat);
+        FightContinue(victory, victoryUI.OnClickContinue, fight.OnValidVictory);
+        GameObject defeat = FightWindow(windows, "DefeatWindow");
+        FightContinue(defeat, Build.Add<DefeatWindowUI>(defeat).OnClickContinue, fight.OnValidDefeat);
 
-        GameObject shower = Window(windows, "CardShowerWindow", true);
+        GameObject shower = FightWindow(windows, "CardShowerWindow", true);
         Build.Button(shower, "Background/Close", Build.Add<CardShowerUI>(shower).OnClickClose);
 
-        GameObject decks = Window(canvas, "DeckChooseWindow");
+        GameObject decks = FightWindow(canvas, "DeckChooseWindow");
         Build.Add<DeckChooseWindowUI>(decks);
         for (int i = 1; i <= Player.DeckCount; i++)
             Build.Text(Build.Add<Button>(decks, "Background/Decks/Deck" + i).gameObject, "Text");
     }
 
     /// <summary>A hidden window: a fading background and, for a window that shows a card, the place it flies to.</summary>
-    static GameObject Window(GameObject parent, string name, bool card = false)
+    static GameObject FightWindow(GameObject parent, string name, bool card = false)
     {
         GameObject window = Build.Child(parent, name);
         Build.Add<CanvasGroup>(window, "Background");
-        if (card) Build.Add<CardSlotType>(window, "Card").slotType = Slot.inAir;
+        if (card) Build.Add<CardSlotType>(window, "Card").slotType = FightSlot.inAir;
         window.SetActive(false);
         return window;
     }
 
-    static void Continue(GameObject window, UnityEngine.Events.UnityAction close, UnityEngine.Events.UnityAction fight)
+    static void FightContinue(GameObject window, UnityEngine.Events.UnityAction close, UnityEngine.Events.UnityAction fight)
     {
         Build.Text(window, "Background/BackgroundTitle/Title");
         Build.Text(window, "Background/ContinueButton/Text");
@@ -141,7 +139,7 @@ public static partial class Scenes
     }
 
     /// <summary>A life gauge as PlayerFightUI and EnemyFightUI fill it.</summary>
-    static void Gauge(GameObject owner)
+    static void FightGauge(GameObject owner)
     {
         Build.Add<Slider>(owner, "LifeGauge/Slider");
         Build.Text(owner, "LifeGauge/Label");

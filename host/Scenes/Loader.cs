@@ -40,6 +40,9 @@ public static partial class Scenes
         Build.Add<QuestManager>(managers);
         Build.Add<TooltipManager>(managers);
         Build.Add<WebServiceManager>(managers);
+        SaveManager save = Build.Add<SaveManager>(managers);
+        save.startGameLevelName = LevelManager.CENTERLEVELSCENENAME;
+        save.startGameSpawnPoint = SpawnPoint;
         PopupManager popups = Build.Add<PopupManager>(managers);
         popups.popupOneButton = Resources.Load("Host/PopupOneButton") as GameObject;
         popups.popupTwoButtons = Resources.Load("Host/PopupTwoButtons") as GameObject;

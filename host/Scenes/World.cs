@@ -24,17 +24,6 @@ public static partial class Scenes
             Engine.Scenes[level] = () => Level(level == Levels[0] ? Levels[1] : Levels[0]);
         Build.Prefab("Prefabs/Engine/CardTrigger", go => Pickup(go, null));
         Build.Prefab("Host/CardGetFx", go => Build.Add<ParticleSystem>(go));
-
-        // The game starts in the centre level at its spawn point (SaveManager's inspector values on
-        // the loader scene's GameManager object).
-        Action loader = Engine.Scenes["Loader"];
-        Engine.Scenes["Loader"] = () =>
-        {
-            loader();
-            SaveManager save = Build.Path("GameManager", false).GetComponent<SaveManager>();
-            save.startGameLevelName = LevelManager.CENTERLEVELSCENENAME;
-            save.startGameSpawnPoint = SpawnPoint;
-        };
     }
 
     /// <summary>
