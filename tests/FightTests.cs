@@ -22,34 +22,10 @@ public class FightTests
     static bool Allowed(GameObject card) => DragHandler.CanBePlayed(Fight.CurrentContextCard(), Datas(card));
     static bool Open(string window) => Ui(Windows + window).activeSelf;
 
-    // TEMPORARY until P8 registers the character prefabs.
-    static void DevPrefabs()
-    {
-        foreach (string p in new[] { "Prefabs/Characters/Koam", "Prefabs/Characters/Mully Mystique" })
-            if (!Engine.Resources.ContainsKey(p))
-                Build.Prefab(p, go =>
-                {
-                    Build.Add<UnityEngine.AI.NavMeshAgent>(go);
-                    Build.Add<Animator>(go);
-                    Build.Add<CapsuleCollider>(go);
-                    Build.Add<CharacterManager>(go);
-                    if (p.EndsWith("Koam")) Build.Add<TargetFinder>(go);
-                });
-        (Resources.Load("ContentData/Player") as PlayerDatas).prefab = Resources.Load("Prefabs/Characters/Koam") as GameObject;
-        (Resources.Load("ContentData/Enemies/Mully Mystique") as EnemyDatas).prefab = Resources.Load("Prefabs/Characters/Mully Mystique") as GameObject;
-    }
-
-    /// <summary>Boots, starts a new game on the first slot, waits in the centre level and moves the player off the spawn point.</summary>
+    /// <summary>A new game in the centre level, the player moved off the spawn point; returns where.</summary>
     static Vector3 NewGame()
     {
-        Play.Boot();
-        DevPrefabs();
-        Play.Click("MainScreen/ScreenGroup/Play");
-        Play.Assert(Engine.RunUntil(() => Application.loadedLevelName == "LoadScreen", 10), "load screen");
-        Engine.Run(1f);
-        Play.Click("LoadScreen/ScreenGroup/Slot1/Info");
-        Play.Assert(Engine.RunUntil(() => Application.loadedLevelName == LevelManager.CENTERLEVELSCENENAME, 10), "world");
-        Engine.Run(3f);
+        Play.NewGame();
         Vector3 left = new Vector3(2f, 0f, 3f);
         GameObject.FindWithTag("Player").GetComponent<UnityEngine.AI.NavMeshAgent>().Warp(left);
         return left;
@@ -107,6 +83,7 @@ public class FightTests
         NextRound();
     }
 
+    // The top of each meter's range against Mully (agilite 1).
     static readonly float[] High = { 8f, 6f, 5f, 2.5f, 4f, 1.5f };
 
     /// <summary>A card the player would play: allowed, affordable, and keeping every meter within its range.</summary>
@@ -123,6 +100,7 @@ public class FightTests
         Vector3 left = NewGame();
         Enter();
         Assert.Equal(LevelManager.CENTERLEVELSCENENAME, Singleton<DatasManager>.Instance.returningLevel);
+        Assert.True(Fight.centerMap.activeSelf && !Fight.northMap.activeSelf && !Fight.eastMap.activeSelf);
         Assert.Equal(1f, Ui("Enemy").GetComponent<CanvasGroup>().alpha);
         Assert.Equal("20 / 20", Ui("Enemy/LifeGauge/Label").GetComponent<Text>().text);
         Assert.Equal(3, Cards.Length);
@@ -157,7 +135,6 @@ public class FightTests
     public void CardsAreRefusedWithoutActionPointsOrAgainstTheContextElsePlayedAndInDebugTheCheatsEndTheFight()
     {
         Play.Boot(c => c.debugMode = true);
-        DevPrefabs();
         Enter(false);
         GameObject victory = Ui("FightUI/DropZone/Victory");
         Assert.True(victory.activeSelf);

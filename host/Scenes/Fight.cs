@@ -7,6 +7,17 @@ public static partial class Scenes
     static void RegisterFight()
     {
         Engine.Scenes["Fight"] = Fight;
+        // The models the player's and enemies' data name, which only the fight instantiates; the player's is
+        // the world player's (tagged Player, with its agent, grimoire in hand and click finder, which the fight turns off).
+        Build.Prefab("Prefabs/Characters/Koam", go =>
+        {
+            go.tag = "Player";
+            Build.Add<UnityEngine.AI.NavMeshAgent>(go);
+            FightModel(go);
+            Build.Add<CharacterManager>(go).inHandObject = Build.Child(go, "Grimoire", false);
+            Build.Add<TargetFinder>(go);
+        });
+        Build.Prefab("Prefabs/Characters/Mully Mystique", FightModel);
         for (int i = 0; i < 13; i++)
             Build.Prefab("Prefabs/Fight/Xform/Xform" + i, go => Build.Add<Animator>(go));
         Build.Prefab("Prefabs/Fight/XFormFX", go => Build.Add<ParticleSystem>(go));
@@ -19,6 +30,13 @@ public static partial class Scenes
             Build.Text(go, "Points");
             Build.Add<Hitpoints>(go);
         });
+    }
+
+    /// <summary>A character model: its animator, and the capsule the hit numbers rise above.</summary>
+    static void FightModel(GameObject go)
+    {
+        Build.Add<Animator>(go);
+        Build.Add<CapsuleCollider>(go).center = new Vector3(0f, 1f, 0f);
     }
 
     static GameObject FightAt(string path, Vector3 position)
