@@ -14,9 +14,9 @@ public static class Program
     public static int Main(string[] args)
     {
         float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 10f;
+        Console.WriteLine("[scene] Loader");
         Boot(null);
         Engine.SceneLoaded += name => Console.WriteLine("[scene] " + name);
-        Console.WriteLine("[scene] Loader");
         Engine.RunUntil(() => Engine.HasQuit, seconds);
         foreach (string line in ScreenTexts()) Console.WriteLine("[screen] " + line);
         return 0;
