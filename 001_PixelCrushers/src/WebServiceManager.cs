@@ -121,12 +121,6 @@ public class WebServiceManager : MonoBehaviour
         public DisconnectPlayerEvent(string name, Result result) : base(name, result) { }
     }
 
-    /// <summary>"AccountCreated" or "AccountCreationError".</summary>
-    public class AccountCreationEvent : WebServiceEvent<Result>
-    {
-        public AccountCreationEvent(string name, Result result) : base(name, result) { }
-    }
-
     /// <summary>"GameLoaded" or "LoadGameError".</summary>
     public class LoadGameEvent : WebServiceEvent<LoadGameResult>
     {
@@ -179,7 +173,7 @@ public class WebServiceManager : MonoBehaviour
         WWW www = Post("createaccount", form);
         yield return www;
         Result result = Read<Result>(www);
-        Broadcast(new AccountCreationEvent(IsOk(result) ? "AccountCreated" : "AccountCreationError", result));
+        Broadcast(new WebServiceEvent<Result>(IsOk(result) ? "AccountCreated" : "AccountCreationError", result));
     }
 
     /// <summary>

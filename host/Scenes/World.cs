@@ -1,4 +1,3 @@
-using System;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.AI;
