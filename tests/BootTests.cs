@@ -17,6 +17,7 @@ public class BootTests
         Assert.Equal(new[] { "WelcomeScreen", "MainScreen" }, loads);
         Assert.Single(Directory.GetFiles(Path.Combine(dir, "obb"), "main.*.obb"));
         Assert.False(ConfigManager.Configuration.debugMode); // config.json's value, not the default
+        Assert.DoesNotContain(Engine.Logs, l => l.StartsWith("Error")); // no Reset is sent while the game plays
     }
 
     [Fact]

@@ -104,7 +104,7 @@ public class FightTests
         Assert.Equal(1f, Ui("Enemy").GetComponent<CanvasGroup>().alpha);
         Assert.Equal("20 / 20", Ui("Enemy/LifeGauge/Label").GetComponent<Text>().text);
         Assert.Equal(3, Cards.Length);
-        Assert.Equal(4, Count("Deck/Background"));
+        Assert.Equal(4 + 1, Count("Deck/Background")); // and the deck's final child, not a card
         Assert.Equal(4, new[] { "Morning", "Noon", "Afternoon", "Evening" }
             .Select(r => Datas(Ui("FightUI/Context/HorizontalList/" + r + "/Card/Background").transform.GetChild(0).gameObject)).Distinct().Count());
         Assert.Equal("Matin", Ui(Windows + "RoundWindow/Background/Title").GetComponent<Text>().text);
@@ -162,7 +162,9 @@ public class FightTests
         Assert.Equal("Cette carte ne peut pas être jouée maintenant !", Info);
         Assert.Equal(0, Count("DiscardPile/Picto"));
 
-        for (int plays = 0; plays < 4 || Koam.curAP > 0;)
+        var dealt = new System.Collections.Generic.HashSet<GameObject>(Cards);
+        bool refilled = false;
+        for (int plays = 0; plays < 5 || Koam.curAP > 0;)
         {
             GameObject card = Cards.FirstOrDefault(c => Allowed(c) && Datas(c).ActionPoints() <= Koam.curAP);
             if (card == null)
@@ -172,14 +174,21 @@ public class FightTests
             }
             int ap = Koam.curAP, deck = Count("Deck/Background"), discard = Count("DiscardPile/Picto");
             float[] meters = Fight._nutrimeters.ToArray();
+            if (deck == 1) // every card of the deck has been dealt before the discard pile comes back
+            {
+                Assert.Equal(Koam.CurrentDeck.Count, dealt.Count);
+                refilled = true;
+            }
             Drop(card);
+            dealt.UnionWith(Cards);
             plays++;
             Assert.Equal(ap - Datas(card).ActionPoints(), Koam.curAP);
             float[] values = (Datas(card) as FoodCardDatas)?.valeurNutritionnelle ?? new float[6];
             Assert.Equal(meters.Zip(values, (m, v) => m + v), Fight._nutrimeters);
             Assert.Equal(deck > 1 ? discard + 1 : 0, Count("DiscardPile/Picto"));
-            Assert.Equal(4, Count("Deck/Background") + Count("DiscardPile/Picto"));
+            Assert.Equal(4 + 1, Count("Deck/Background") + Count("DiscardPile/Picto"));
         }
+        Assert.True(refilled);
         slot = Cards[0].transform.parent;
         Drop(Cards[0]);
         Assert.Equal(1, slot.childCount);

@@ -55,7 +55,7 @@ public class WorldTests
         Assert.False(indicator.activeSelf);
 
         Click(Find("Gaspard").position + Vector3.up);
-        Assert.NotNull(GameObject.Find("MoveToFx(Clone)"));
+        Near(new Vector3(4f, 0.1f, 0f), GameObject.Find("MoveToFx(Clone)").transform.position); // just above the stop point's ground
         Assert.True(Engine.RunUntil(() => DialogueManager.IsConversationActive, 8));
         Near(new Vector3(4f, 0f, 0f), Player.position); // DistFromClickable 2 in front of Gaspard
         Assert.True(Vector3.Dot(Player.forward, Vector3.right) > 0.99f);

@@ -350,6 +350,8 @@ public class FightManager : MonoBehaviour
         {
             yield return StartCoroutine(_discardSlot.transform.GetChild(0).GetComponent<MoveCtrl>().Move(_deckSlot, MoveCtrl.Rotation.forceBack, true, 1, fightCanvas, 0.1f));
         }
+        // The returned cards were put after the deck's final child, which goes back to last place.
+        _deckSlot.transform.GetChild(0).SetAsLastSibling();
 
         // The returned cards are shuffled in the deck before the hand is refilled.
         yield return StartCoroutine(FlushPlayerDeck());

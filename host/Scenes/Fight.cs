@@ -100,6 +100,7 @@ public static partial class Scenes
         }
 
         Build.Add<CardSlotType>(ui, "PlayerCards/Deck/Background").slotType = FightSlot.Deck;
+        Build.Add<Image>(ui, "PlayerCards/Deck/Background/Image"); // the deck's final child, never dealt
         Build.Text(ui, "PlayerCards/Deck/Counter/Text");
         Build.Add<CardSlotType>(ui, "PlayerCards/DiscardPile/Picto").slotType = FightSlot.Discard;
         for (int i = 1; i <= 3; i++)

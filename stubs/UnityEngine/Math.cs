@@ -321,7 +321,7 @@ namespace UnityEngine
             p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
         public bool Intersects(Bounds o) =>
             min.x <= o.max.x && max.x >= o.min.x && min.y <= o.max.y && max.y >= o.min.y && min.z <= o.max.z && max.z >= o.min.z;
-        /// <summary>Slab test; the distance is 0 when the ray starts inside.</summary>
+        /// <summary>Slab test; the distance is 0 when the ray starts inside, or on a face and points into the box.</summary>
         public bool IntersectRay(Ray ray, out float distance)
         {
             float tmin = 0, tmax = float.MaxValue;
@@ -337,7 +337,7 @@ namespace UnityEngine
                 if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
                 tmin = Math.Max(tmin, t1);
                 tmax = Math.Min(tmax, t2);
-                if (tmin > tmax) { distance = 0; return false; }
+                if (tmin > tmax || tmax <= 0) { distance = 0; return false; }
             }
             distance = tmin;
             return true;

@@ -91,19 +91,22 @@ namespace UnityEngine
         }
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => RaycastAll(ray, maxDistance, DefaultRaycastLayers);
-        /// <summary>Hits nearest first; a collider the ray starts in is not hit.</summary>
+        /// <summary>Hits nearest first; a collider the ray starts strictly inside is not hit, one it starts on the face of is hit at 0.</summary>
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
         {
             var hits = new List<RaycastHit>();
             foreach (Collider c in Colliders())
             {
                 Bounds b = c.bounds;
-                if ((layerMask & (1 << c.gameObject.layer)) == 0 || b.Contains(ray.origin)) continue;
+                if ((layerMask & (1 << c.gameObject.layer)) == 0 || StrictlyInside(b, ray.origin)) continue;
                 if (b.IntersectRay(ray, out float d) && d <= maxDistance)
                     hits.Add(new RaycastHit { collider = c, point = ray.GetPoint(d), distance = d });
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }
+
+        static bool StrictlyInside(Bounds b, Vector3 p) =>
+            p.x > b.min.x && p.x < b.max.x && p.y > b.min.y && p.y < b.max.y && p.z > b.min.z && p.z < b.max.z;
 
         /// <summary>Sends the trigger messages for pairs (one of them a trigger) whose bounds overlap.</summary>
         internal static void Step()
