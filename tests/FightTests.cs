@@ -117,6 +117,9 @@ public class FightTests
             NextRound();
         }
         Assert.True(Open("VictoryWindow"));
+        Engine.Frame();
+        Assert.Equal("Victoire !", Ui(Windows + "VictoryWindow/Background/BackgroundTitle/Title").GetComponent<Text>().text);
+        Assert.Equal("Continuer", Ui(Windows + "VictoryWindow/Background/ContinueButton/Text").GetComponent<Text>().text);
         Assert.Equal(0, Fight.enemy.curHealth);
         Assert.Equal("Tu gagnes 50 points de Nutrixpérience.", Ui(Windows + "VictoryWindow/Background/Description").GetComponent<Text>().text);
         Assert.Equal(1, DialogueLua.GetVariable("MullyVaincus").AsInt);
@@ -220,6 +223,9 @@ public class FightTests
         for (int day = 0; day < 3; day++)
             EndDay(8.5f, 1.5f, 0f, 3f, 4.5f, 2f); // none in range
         Assert.True(Open("DefeatWindow"));
+        Engine.Frame();
+        Assert.Equal("Défaite...", Ui(Windows + "DefeatWindow/Background/BackgroundTitle/Title").GetComponent<Text>().text);
+        Assert.Equal("Continuer", Ui(Windows + "DefeatWindow/Background/ContinueButton/Text").GetComponent<Text>().text);
         Assert.Equal(0, Koam.curHealth);
         Assert.Equal(8, Fight.enemy.curHealth);
 

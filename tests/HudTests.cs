@@ -133,7 +133,7 @@ public class HudTests
     public void MiniMapShowsEachLevelsNameAndMapAndOpensAndClosesTheFullMap()
     {
         Play.Boot();
-        string[] names = { "Le village", "Les montagnes du nord", "La forêt de l'est", "Les plages du sud", "Les marais de l'ouest" };
+        string[] names = { "Le village", "La grotte du chasseur", "La montagne blanche", "La forêt des couleurs", "L'archipel d'abondance" };
         MiniMap map = null;
         for (int i = 0; i < Scenes.Levels.Length; i++)
         {

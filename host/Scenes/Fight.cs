@@ -152,8 +152,8 @@ public static partial class Scenes
 
     static void FightContinue(GameObject window, UnityEngine.Events.UnityAction close, UnityEngine.Events.UnityAction fight)
     {
-        Build.Text(window, "Background/BackgroundTitle/Title");
-        Build.Text(window, "Background/ContinueButton/Text");
+        Build.Add<PixelCrushers.DialogueSystem.LocalizeUIText>(Build.Text(window, "Background/BackgroundTitle/Title").gameObject);
+        Build.Add<PixelCrushers.DialogueSystem.LocalizeUIText>(Build.Text(window, "Background/ContinueButton/Text").gameObject);
         Build.Button(window, "Background/ContinueButton", close).onClick.AddListener(fight);
     }
 

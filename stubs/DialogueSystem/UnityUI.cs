@@ -1,5 +1,6 @@
 // Stand-in for the Dialogue System's Unity UI dialogue interface: the dialogue UI component, its
-// subtitle and response menu controls, and the typewriter effect that types a line over time.
+// subtitle and response menu controls, the typewriter effect that types a line over time, and the
+// localizer that turns a UI Text's key into the database's text.
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -113,6 +114,16 @@ namespace PixelCrushers.DialogueSystem
         {
             Text t = GetComponent<Text>();
             if (t != null) t.text = _text.Substring(0, Math.Min((int)_shown, _text.Length));
+        }
+    }
+
+    /// <summary>When it starts, replaces its Text's key by the database's text for the current language.</summary>
+    public class LocalizeUIText : MonoBehaviour
+    {
+        void Start()
+        {
+            Text text = GetComponent<Text>();
+            text.text = DialogueManager.GetLocalizedText(text.text);
         }
     }
 }
