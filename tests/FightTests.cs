@@ -61,7 +61,7 @@ public class FightTests
     }
 
     /// <summary>Drags a card from the hand onto the drop zone, as the event system does, and lets the moves end.</summary>
-    static void Drop(GameObject card)
+    static void Drop(GameObject card, bool settle = true)
     {
         DragHandler drag = card.GetComponent<DragHandler>();
         var data = new PointerEventData(EventSystem.current) { position = new Vector2(640f, 400f) };
@@ -69,6 +69,7 @@ public class FightTests
         drag.OnDrag(data);
         data.pointerCurrentRaycast = new RaycastResult { gameObject = Ui("FightUI/DropZone") };
         drag.OnEndDrag(data);
+        if (!settle) return;
         Play.Assert(Engine.RunUntil(() => Cards.Length == 3 && Object.FindObjectsOfType<AddNutriment>().Length == 0, 5), "hand refilled");
         Engine.Run(0.1f);
     }
@@ -76,11 +77,16 @@ public class FightTests
     /// <summary>Ends the rounds up to the evening, sets the day's meters and ends the day.</summary>
     static void EndDay(params float[] meters)
     {
-        while (Fight.CurrentContextCard() != Datas(Ui("FightUI/Context/HorizontalList/Evening/Card/Background").transform.GetChild(0).gameObject))
-            NextRound();
+        ToEvening();
         meters.CopyTo(Fight._nutrimeters, 0);
         Engine.Frame();
         NextRound();
+    }
+
+    static void ToEvening()
+    {
+        while (Fight.CurrentContextCard() != Datas(Ui("FightUI/Context/HorizontalList/Evening/Card/Background").transform.GetChild(0).gameObject))
+            NextRound();
     }
 
     // The top of each meter's range against Mully (agilite 1).
@@ -220,7 +226,27 @@ public class FightTests
         Assert.Equal("8 / 20", Ui("Enemy/LifeGauge/Label").GetComponent<Text>().text);
         Assert.Equal("26 / 30", Ui("FightUI/Player/LifeGauge/Label").GetComponent<Text>().text);
 
-        for (int day = 0; day < 3; day++)
+        // Finish Round pressed while the played card and its nutriments still fly: the day is resolved
+        // once, with the nutriments counted, and the hand is full at the next round.
+        ToEvening();
+        GameObject food = Cards.First(c => Datas(c) is FoodCardDatas && Allowed(c) && Datas(c).ActionPoints() <= Koam.curAP);
+        float[] values = ((FoodCardDatas)Datas(food)).valeurNutritionnelle;
+        for (int g = 0; g < 6; g++)
+            Fight._nutrimeters[g] = High[g] + (values[g] > 0 ? 0f : 1f); // in range only where the card pushes out
+        Engine.Frame();
+        Drop(food, false);
+        Engine.Frame();
+        Engine.Frame();
+        Click("FightUI/PlayerCards/FinishRound");
+        Engine.Run(0.5f);
+        Assert.False(Ui("FightUI/PlayerCards/FinishRound").GetComponent<Button>().interactable);
+        Play.Assert(Engine.RunUntil(() => Open("RoundWindow"), 20), "next day");
+        Assert.Equal(8, Fight.enemy.curHealth);
+        Assert.Equal(26 - 2 * 6, Koam.curHealth);
+        StartRound();
+        Assert.Equal(3, Cards.Length);
+
+        for (int day = 0; day < 2; day++)
             EndDay(8.5f, 1.5f, 0f, 3f, 4.5f, 2f); // none in range
         Assert.True(Open("DefeatWindow"));
         Engine.Frame();

@@ -210,6 +210,7 @@ public class OnlineTests : IDisposable
         MainScreenController main = UnityEngine.Object.FindObjectOfType<MainScreenController>();
         Assert.Equal(1f, main.ScreenGroup.alpha);
         Assert.True(main.disconnectButton.interactable);
+        Assert.Equal(-134f, GameObject.Find("TitleGroup").GetComponent<RectTransform>().anchoredPosition.y, 2); // one intro
     }
 
     [Fact]

@@ -174,7 +174,7 @@ public class WorldTests
         Near(drops[0], Find("ChocolatCardTrigger").position);
         Near(drops[0], Find("Gratin dauphinoisCardTrigger").position);
         Assert.True(Shown("ChocolatCardTrigger/Canvas"));
-        Assert.False(Shown("NatationCardTrigger/Canvas"));
+        Assert.Null(GameObject.Find("NatationCardTrigger")); // a taken drop is struck off the saved list
     }
 
     [Fact]

@@ -204,8 +204,7 @@ public class CardTrigger : MonoBehaviour {
             {
                 Singleton<DatasManager>.Instance.UnlockCard(card);
                 Destroy(_cardGO);
-                // Keyed by _cardGO, while Instantiate adds entries keyed by the trigger instance.
-                dynamicCardTriggerList.Remove(_cardGO);
+                dynamicCardTriggerList.Remove(gameObject);
             }
             // The effect plays even when the card was already owned.
             Instantiate(getFX, transform.position + new Vector3(0f, 1f, 0f), transform.rotation);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using System.Collections;
 
 /// <summary>
 /// Drags a card from the player's hand. In a fight, a card dropped on the DropZone is played:
@@ -144,16 +143,10 @@ public class DragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
             }
         }
 
-        // Run by the fight, which outlives this card's moves.
-        fight.StartCoroutine(Discard(fight));
-    }
-
-    /// <summary>
-    /// The played card fades into the discard pile, then the empty hand slots are refilled.
-    /// </summary>
-    private IEnumerator Discard(FightManager fight)
-    {
-        yield return GetComponent<MoveCtrl>().Move(fight.DiscardPile, MoveCtrl.Rotation.forceBack, true, 0, fight.fightCanvas, 0.25f);
+        // The card fades into the discard pile, in a move run by the fight, which outlives it. The
+        // hand is refilled at once, while the round still runs: the refill unlocks the fight, which
+        // must not happen once Finish Round has been pressed.
+        fight.StartCoroutine(GetComponent<MoveCtrl>().Move(fight.DiscardPile, MoveCtrl.Rotation.forceBack, true, 0, fight.fightCanvas, 0.25f));
         fight.RefillEmptySlots();
     }
 

@@ -290,7 +290,7 @@ public class GrimoireController : GrimoireView
         // Food's list
         var allCards = Singleton<DatasManager>.Instance.GetAllCardsOwnedByPlayer();
         foreach (GameObject card in allCards) {
-            // Only objet, epique and mythique cards are listed. SelectFoodSheet checks the same
+            // Only classique, epique and mythique cards are listed. SelectFoodSheet checks the same
             // three types before casting to FoodCardDatas.
             if ((card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.classique || card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.epique || card.GetComponent<Card>().datas.Type() == CardDatas.TypesCarte.mythique)) {
                 // Only food cards

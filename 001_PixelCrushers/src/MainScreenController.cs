@@ -52,17 +52,13 @@ public class MainScreenController : BaseController {
     System.Collections.IEnumerator DisconnectCoroutine()
     {
         // The outro runs before the request so the menu is already hidden; if disconnection fails,
-        // Start replays the intro.
+        // the error popup's OK replays the intro (OnClickPopupOneButton).
         yield return StartCoroutine(Outro());
         GameManager.gameEventHandler += DisconnexionEventHandler;
         yield return StartCoroutine(Singleton<GameManager>.Instance.WebServiceManager.DisconnectCoroutine());
         if (!Singleton<GameManager>.Instance.WebServiceManager.IsConnected)
         {
             GoToNextScreen("LoginScreen");
-        }
-        else
-        {
-            Start();
         }
     }
 
