@@ -695,7 +695,8 @@ public class FightManager : MonoBehaviour
 
 
         EnableInteraction(false);
-        // One frame lets NutrimetersUI recount with the nutriments RoundFinish credited, so both hits use that count.
+        // One frame lets NutrimetersUI recount with the nutriments RoundFinish credited, so both
+        // hits use that count.
         yield return null;
         // Le joueur attaque
         NutrimetersUI _nUI = fightCanvas.transform.Find("FightUI/Nutrimeters").GetComponent<NutrimetersUI>();
