@@ -87,6 +87,8 @@ public class GrimoireTests
             Assert.Equal("Beurre", Text(Book + "Foods/Right/Card/Beurre(Clone)/rig/Front/desc/bgtitle/Title"));
             Element(List("Foods", "/Epic"), 0).GetComponent<Button>().onClick.Invoke();
             Assert.Equal("Salade  composée", Text(Book + "Foods/Right/Name"));
+            Engine.Frame();
+            Assert.Equal(new[] { "Salade composée(Clone)" }, GameObject.Find(Book + "Foods/Right/Card").transform.Cast<Transform>().Select(t => t.name));
             Assert.Equal(new[] { "2", "1", "0", "1", "0.5", "0" }, Texts(Book + "Foods/Right/Values"));
 
             // No enemy met yet: the enemies' filler has its own message key.

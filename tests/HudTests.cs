@@ -27,7 +27,8 @@ public class HudTests
     public void HudHidesWhileConversationFrozenMapOrGrimoireThenComesBackAndDebugToolsStayHidden()
     {
         Transform hud = NewGame();
-        Assert.All(new[] { "Save", "Load", "Fps", "Quit" }, tool => Assert.False(hud.Find(tool).gameObject.activeSelf));
+        Assert.All(new[] { "Save", "Load", "Fps" }, tool => Assert.False(hud.Find(tool).gameObject.activeSelf));
+        Assert.True(hud.Find("Quit").gameObject.activeSelf);
         Assert.False(hud.GetComponent<LuaConsole>().visible);
         Lua.Run("PlayerOwnGrimoire(false)");
         Engine.Frame();

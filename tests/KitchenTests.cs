@@ -250,6 +250,8 @@ public class KitchenTests
         Assert.Equal(KitchenManager.Tab.Deck3, Kitchen.CurrentTab);
         Assert.True(GameObject.Find(Background + "Deck3/Button").GetComponent<Toggle>().isOn);
         Assert.Equal("Deck Combat\n3", GameObject.Find("Canvas/Panel/UseDeck/Text").GetComponent<Text>().text);
+        CanvasGroup ribbon = GameObject.Find(Background + "DeckRibbon").GetComponent<CanvasGroup>();
+        Assert.True(ribbon.alpha == 1f && ribbon.blocksRaycasts);
     }
 
     [Fact]

@@ -113,11 +113,17 @@ public class OnlineTests : IDisposable
         lock (_sent) return _sent.Last(s => s.action == action).form;
     }
 
-    static void LogIn(string email, string password)
+    /// <summary>Logs in; otherEvent is a game event broadcast while the request is pending.</summary>
+    static void LogIn(string email, string password, string otherEvent = null)
     {
         Input(Form + "Login").text = email;
         Input(Form + "Password").text = password;
         Play.Click(Form + "Connect");
+        if (otherEvent != null)
+        {
+            Play.Assert(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<LoginScreenController>().LoadingConnection.alpha == 1f, 2), "request");
+            GameManager.BroadcastGameEvent(new GameEvent(otherEvent), null);
+        }
         Engine.RunUntil(() => Popup() != null || Application.loadedLevelName == "MainScreen", 5);
         Engine.Run(1.5f);
     }
@@ -143,7 +149,7 @@ public class OnlineTests : IDisposable
     public void AWrongPasswordShowsItsPopupAndTheRightOneOpensMainScreenWithDisconnect()
     {
         Boot();
-        LogIn("ana@x.fr", "bad");
+        LogIn("ana@x.fr", "bad", "HUDEnabled");
         Assert.Equal("Problème d'authentification", ClickPopup());
         Assert.Equal("LoginScreen", Application.loadedLevelName);
         Assert.Equal(1f, GameObject.Find(Form.TrimEnd('/')).GetComponent<CanvasGroup>().alpha);
@@ -169,12 +175,18 @@ public class OnlineTests : IDisposable
         GameObject.Find(Creation + "FormLayout/Birthday/Dropdowns/DropdownMonth").GetComponent<Dropdown>().value = 2;
         GameObject.Find(Creation + "FormLayout/Birthday/Dropdowns/DropdownYears").GetComponent<Dropdown>().value = DateTime.Now.Year - 2010;
         Play.Click(Creation + "Create");
+        GameManager.BroadcastGameEvent(new GameEvent("HUDEnabled"), null); // before the result
         Engine.Run(1);
         Assert.Equal("Compte créé", ClickPopup());
         NameValueCollection sent = Sent("createaccount");
         Assert.Equal("05/03/2010", sent["birthday"]);
         Assert.Equal(("M.", "LastName_InputField", "Zipcode_InputField"), (sent["civility"], sent["lastname"], sent["zip"]));
 
+        Play.Click(Form + "AccountCreation");
+        Engine.Run(1);
+        Assert.Equal(1f, GameObject.Find(Creation.TrimEnd('/')).GetComponent<CanvasGroup>().alpha);
+        Play.Click(Creation + "Cancel");
+        Engine.Run(1);
         LogIn("bob@x.fr", "pw2");
         Assert.Equal("MainScreen", Application.loadedLevelName);
     }
@@ -225,6 +237,8 @@ public class OnlineTests : IDisposable
 
         DropSession();
         Lua.Run("SaveGameNow()");
+        Engine.Run(1);
+        Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<PopupOneButton>().Length); // the points' and the game's, once each
         Assert.Equal("Problème lors de la sauvegarde", ClickPopup());
     }
 

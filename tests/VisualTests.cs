@@ -62,19 +62,19 @@ public class VisualTests
         GameObject house = Reset("House");
         Material textured = new Material(null) { mainTexture = new Texture2D(1, 1), color = Color.red }, plain = new Material(null) { color = Color.blue };
         Renderer r = house.AddComponent<Renderer>();
-        r.materials = new[] { textured, plain };
+        r.materials = new[] { plain, textured };
         Occluder occluder = house.AddComponent<Occluder>();
         house.AddComponent<AutoTransparent>();
 
         Engine.Run(0.5f);
-        Material faded = r.materials[0];
-        Assert.True(faded != textured && faded.mainTexture == textured.mainTexture && r.materials[1] == plain);
+        Material faded = r.materials[1];
+        Assert.True(faded != textured && faded.mainTexture == textured.mainTexture && r.materials[0] == plain);
         Assert.Equal(0.3f, faded.color.a, 2);
         occluder.on = false;
         Engine.Run(0.15f);
         Assert.InRange(faded.color.a, 0.4f, 0.9f);
         Engine.Run(0.3f);
-        Assert.True(house.GetComponent<AutoTransparent>() == null && r.materials[0] == textured);
+        Assert.True(house.GetComponent<AutoTransparent>() == null && r.materials[0] == plain && r.materials[1] == textured);
     }
 
     [Fact]

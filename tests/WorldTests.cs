@@ -43,6 +43,12 @@ public class WorldTests
     const string Bubble = "Gaspard/Bubble/Subtitle", Panel = "Dialogue UI/Dialogue Panel/", Pickup = "CardTrigger_Croissant";
     static readonly Vector3 Place = new Vector3(3f, 0f, -3f), AtKitchen = new Vector3(8f, 0f, 7f);
 
+    class UseCounter : MonoBehaviour
+    {
+        public int uses;
+        void OnUse(Transform user) => uses++;
+    }
+
     [Fact]
     public void AClickOnTheGroundWalksThereAndAClickOnGaspardStopsInFrontFacesHimAndTalks()
     {
@@ -63,12 +69,18 @@ public class WorldTests
     }
 
     [Fact]
-    public void NoMoveInAConversationOrFrozenACancelStopsAMoveAndAClickableStopsOneInFrontByDefault()
+    public void NoMoveInAConversationOrFrozenACancelOrAWallStopsAMoveAndAClickableStopsOneInFrontByDefault()
     {
         Play.NewGame();
+        UseCounter kitchen = Find("Cuisine").gameObject.AddComponent<UseCounter>();
+        Click(Find("Cuisine").position + Vector3.up * 0.5f);
+        Assert.True(Engine.RunUntil(() => Player.GetComponent<RotationController>() != null, 4));
+        Click(new Vector3(5f, 0f, 7f)); // a new move drops the turn to the kitchen and its use
+        Engine.Run(1.5f);
         Click(Find("Cuisine").position + Vector3.up * 0.5f);
         Engine.Run(4f);
         Near(AtKitchen, Player.position);
+        Assert.Equal(1, kitchen.uses);
 
         Lua.Run("FreezePlayer(true)");
         Click(new Vector3(8f, 0f, 3f));
@@ -89,6 +101,12 @@ public class WorldTests
         Near(stopped, Player.position);
         Assert.InRange(stopped.z, 3f, 6.5f);
         Assert.False(Player.GetComponent<TargetFinder>()._destinationIndicator.activeSelf);
+
+        BoxCollider wall = Build.Add<BoxCollider>(Build.Path("Wall", false)); // lower than the player, across the way south
+        (wall.center, wall.size) = (new Vector3(8f, 0.75f, 0f), new Vector3(4f, 1.5f, 0.2f));
+        Click(new Vector3(8f, 0f, -4f));
+        Engine.Run(3f);
+        Assert.InRange(Player.position.z, 1f, 1.2f); // one unit before the wall
     }
 
     [Fact]
@@ -96,10 +114,16 @@ public class WorldTests
     {
         Play.NewGame();
         Lua.Run("MoveTo('Gaspard', 'GaspardPlace', 'Variable[\"Arrive\"] = true')");
+        Click(new Vector3(1f, 0f, 0f)); // the player arrives first
+        Engine.Run(0.5f);
+        Assert.False(DialogueLua.GetVariable("Arrive").AsBool);
         Assert.True(Engine.RunUntil(() => DialogueLua.GetVariable("Arrive").AsBool, 5));
         Near(Place, Find("Gaspard").position);
         Lua.Run("MoveToImmediate('Gaspard', 'FightZone')");
         Lua.Run("MoveToRotate('Gaspard', 'GaspardPlace', 'Variable[\"Tourne\"] = true')");
+        new GameObject("Other").AddComponent<RotationController>().Target = Find(Pickup); // another turn, ended at once
+        Engine.Run(0.5f);
+        Assert.False(DialogueLua.GetVariable("Tourne").AsBool);
         Assert.True(Engine.RunUntil(() => DialogueLua.GetVariable("Tourne").AsBool, 8));
         Near(Place, Find("Gaspard").position);
         Assert.True(Vector3.Dot(Find("Gaspard").forward, Vector3.forward) > 0.99f); // GaspardPlace's forward
@@ -234,7 +258,7 @@ public class WorldTests
         Lua.Run("AddNutrixperience(2.7); AddManakeo(3.9)");
         Assert.Equal(xp + 2, Datas.player.curXP);
         Assert.Equal(manakeo + 3, Datas.player.curManakeo);
-        Assert.Equal(string.Format(DialogueManager.GetLocalizedText("HUD_WIN_NUTRIXPERIENCE"), 2.7f), Tooltip);
+        Assert.Equal(string.Format(DialogueManager.GetLocalizedText("HUD_WIN_NUTRIXPERIENCE"), 2), Tooltip);
         Lua.Run("UnlockNutrisheet('Les sept familles')");
         Assert.True(DialogueLua.GetVariable("sheet_groupes").AsBool);
 

@@ -9,6 +9,7 @@ public class AutoTransparent : MonoBehaviour
 {
     Dictionary<Renderer, List<Material>> _oldMaterial;
     Dictionary<Renderer, List<Material>> _newMaterial;
+    Dictionary<Renderer, List<int>> _slots;
     const float _targetAlpha = 0.3f;
 
     const float _fadeTime = 0.3f;
@@ -24,19 +25,23 @@ public class AutoTransparent : MonoBehaviour
         _newMaterialAssigned = false;
         _oldMaterial = new Dictionary<Renderer, List<Material>>( );
         _newMaterial = new Dictionary<Renderer, List<Material>>( );
+        _slots = new Dictionary<Renderer, List<int>>( );
 
         Renderer[ ] rs = GetComponents<Renderer>( );
         foreach ( Renderer r in rs )
         {
             List<Material> oldMats = new List<Material>( );
             List<Material> newMats = new List<Material>( );
+            List<int> slots = new List<int>( );
+            int slot = 0;
 
             foreach ( Material m in r.materials )
             {
-                // Only textured materials with a colour can be swapped; they keep their slot
-                // position in the lists.
+                // Only textured materials with a colour can be swapped; slots records the
+                // renderer slot of each list entry.
                 if ( m.mainTexture != null && m.HasProperty( "_Color" ) )
                 {
+                    slots.Add( slot );
                     oldMats.Add( m );
 
                     // Copies the template material so each renderer gets its own instance to fade.
@@ -46,10 +51,12 @@ public class AutoTransparent : MonoBehaviour
                     newMat.color = m.color;
                     newMats.Add( newMat );
                 }
+                ++slot;
             }
 
             _oldMaterial[ r ] = oldMats;
             _newMaterial[ r ] = newMats;
+            _slots[ r ] = slots;
         }
     }
 
@@ -59,11 +66,10 @@ public class AutoTransparent : MonoBehaviour
         {
             foreach ( var kv in _oldMaterial )
             {
-                // Slot i is restored from list entry i, which assumes the swappable materials were
-                // the first slots.
+                // Each original goes back to the slot it was taken from.
                 Material[ ] materials = kv.Key.materials;
                 for ( int i = 0; i < kv.Value.Count; ++i )
-                    materials[ i ] = kv.Value[ i ];
+                    materials[ _slots[ kv.Key ][ i ] ] = kv.Value[ i ];
                 kv.Key.materials = materials;
                 _newMaterialAssigned = false;
             }
@@ -118,7 +124,7 @@ public class AutoTransparent : MonoBehaviour
                     {
                         Material[ ] materials = kv.Key.materials;
                         for ( int i = 0; i < kv.Value.Count; ++i )
-                            materials[ i ] = _newMaterial[ kv.Key ][ i ];
+                            materials[ _slots[ kv.Key ][ i ] ] = _newMaterial[ kv.Key ][ i ];
                         kv.Key.materials = materials;
                     }
                     _newMaterialAssigned = true;

@@ -149,8 +149,9 @@ public class CharacterManager : MonoBehaviour
 			if (rotController)
 			{
 				// Removes a rotation still running from an earlier move so it does not fight the
-				// new path.
+				// new path, and the handler waiting for its end.
 				Destroy(rotController);
+				RotationController.rotationReachedEvent -= new RotationController.RotationReachedEventHandler(RotationFinished);
 			}
 			
 			return true;
@@ -236,18 +237,19 @@ public class CharacterManager : MonoBehaviour
         // Raycast to check for collision.
         //
         Vector3 offset = GetComponent<CapsuleCollider>().center; 
-        // The direction also has the collider centre added, so with a raised centre the ray tilts
-        // upward instead of pointing straight ahead.
-        Ray ray = new Ray(transform.position + offset, transform.forward + offset);
+        // Cast straight ahead from the collider centre.
+        Ray ray = new Ray(transform.position + offset, transform.forward);
         float dist = 1f;
 
         RaycastHit[] hits = Physics.RaycastAll(ray, dist);
 
-        // RaycastAll does not sort its hits, so only whichever hit comes first is tested, and a
-        // trigger there hides any solid hit behind it.
-        if (hits.Length > 0 && !hits[0].collider.isTrigger)
+        // Any solid hit counts, whichever order RaycastAll returns them in; triggers never block.
+        foreach (RaycastHit hit in hits)
         {
-            return true;
+            if (!hit.collider.isTrigger)
+            {
+                return true;
+            }
         }
 
         return false;
@@ -290,8 +292,8 @@ public class CharacterManager : MonoBehaviour
                         rotController.Target = _rotationTarget;
                         rotController.RotationSpeed = rotationSpeed;
 
-                        // Subscribed here and removed in RotationFinished; a subscription is added
-                        // on every rotated arrival, so each must be matched by a finish.
+                        // Subscribed here and removed in RotationFinished, or in MoveTo when a new
+                        // move drops the rotation; a subscription is added on every rotated arrival.
                         RotationController.rotationReachedEvent += new RotationController.RotationReachedEventHandler(RotationFinished);
                     }
                     

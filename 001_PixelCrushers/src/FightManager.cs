@@ -1184,7 +1184,7 @@ public class FightManager : MonoBehaviour
         }
         else
         {
-            infos.GetComponent<CanvasGroup>().DOFadeExtended(1, 0);
+            infos.GetComponent<CanvasGroup>().DOFadeExtended(0, 0);
             infos.SetActive(false);
         }
     }

@@ -49,8 +49,8 @@ public class FightZoneTrigger : MonoBehaviour {
         if (c.gameObject.tag == "Player")
         {
             _waitTime = coolDown;
-            // Each entry adds another repeating call, so after two entries without an exit
-            // CheckFight runs twice per period.
+            // An entry without an exit replaces the repeating call, so CheckFight keeps its period.
+            CancelInvoke("CheckFight");
             InvokeRepeating("CheckFight", timeCheck, timeCheck);
         }
     }

@@ -39,7 +39,7 @@ public class FoodDataFiller : AbstractDataFiller
     }
 
     /// <summary>
-    /// Each call adds a new card clone under _cardRoot without removing earlier ones.
+    /// Each call replaces the card clone under _cardRoot with one of the selected food.
     /// </summary>
     public void FillFood(string name, string subtitle, string[] valeursNutritionnelles, string description)
     {
@@ -67,6 +67,9 @@ public class FoodDataFiller : AbstractDataFiller
 
     private void InjectCardGO(GameObject toClone)
     {
+        // The copy of the food selected before is removed.
+        foreach (Transform shown in _cardRoot)
+            Destroy(shown.gameObject);
         // A copy is shown, so the card template from DatasManager stays unchanged.
         GameObject go = Instantiate(toClone, Vector3.zero, Quaternion.identity) as GameObject;
         go.transform.SetParent(_cardRoot, false);

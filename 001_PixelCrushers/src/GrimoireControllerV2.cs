@@ -425,6 +425,8 @@ public class GrimoireControllerV2 : MonoBehaviour {
 			contentToDisplay.SetActive(true);
 			contentToDisplay.GetComponent<CanvasGroup>().DOFadeExtended(1f, .2f);
 		} else {
+			// A fade-out still running from an earlier switch must not hide it at its end.
+			contentToDisplay.GetComponent<CanvasGroup>().DOKill();
 			contentToDisplay.SetActive(true);
 			contentToHide.GetComponent<CanvasGroup>().DOFadeExtended(0f, .2f).OnComplete(delegate() {
 				contentToHide.SetActive(false);

@@ -137,7 +137,8 @@ public class HUDController : MonoBehaviour {
 		_saveButton.gameObject.SetActive(enable);
 		_loadButton.gameObject.SetActive(enable);
 		_fps.SetActive(enable);
-		_quitButton.gameObject.SetActive(enable);
+		// Quit is no debug tool: the player keeps it.
+		_quitButton.gameObject.SetActive(true);
 	}
 	
 }

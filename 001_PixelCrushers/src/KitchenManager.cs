@@ -514,9 +514,9 @@ public class KitchenManager : MonoBehaviour
 
         if (_previousTab != CurrentTab)
         {
-            // Fades the deck ribbon in only when arriving from the kitchen. Between decks the
-            // ribbon never faded out.
-            StartCoroutine(FadeInCoroutine(tab, 0.25f, _previousTab == Tab.Kitchen));
+            // Fades the deck ribbon in when arriving from the kitchen or on the first refresh,
+            // after Start faded it out. Between decks the ribbon never faded out.
+            StartCoroutine(FadeInCoroutine(tab, 0.25f, _previousTab == Tab.Kitchen || _previousTab == Tab.lenght));
         }
 
         _previousTab = CurrentTab;

@@ -85,12 +85,14 @@ public class LoginScreenController : BaseController {
 
 
     /// <summary>
-    /// Unsubscribes on the first event it receives, so it handles exactly one connection attempt
-    /// per subscription.
+    /// Unsubscribes on the first connection result it receives, so it handles exactly one
+    /// connection attempt per subscription.
     /// </summary>
     void ConnexionEventHandler(GameEvent evt, System.Object sender)
     {
         ConnectPlayerEvent connectEvent = evt as ConnectPlayerEvent;
+        if (connectEvent == null)
+            return;
         GameManager.gameEventHandler -= ConnexionEventHandler;
         if (connectEvent.eventName == "PlayerConnected")
         {
@@ -130,6 +132,8 @@ public class LoginScreenController : BaseController {
         }
         InitBirthdayDropdowns();
         CreationForm.SetActive(true);
+        // A creation that succeeded earlier left the form faded out.
+        CreationForm.GetComponent<CanvasGroup>().alpha = 1f;
         LoadingCreating.SetActive(false);
         // Slides the login window off the left edge, to minus half its width, and disables it only
         // after the move ends.
@@ -204,8 +208,8 @@ public class LoginScreenController : BaseController {
             LoadingCreating.SetActive(true);
             LoadingCreating.GetComponent<CanvasGroup>().DOFade(1f, 0.2f);
 
-            // AccountCreated unsubscribes itself on its first event, so one subscription per
-            // request.
+            // AccountCreated unsubscribes itself on its first creation result, so one
+            // subscription per request.
             GameManager.gameEventHandler += AccountCreated;
             StartCoroutine(Singleton<GameManager>.Instance.WebServiceManager.AccountCreationCoroutine(parameters));
         }
@@ -268,6 +272,8 @@ public class LoginScreenController : BaseController {
 
     void AccountCreated(GameEvent evt, System.Object Sender)
     {
+        if (evt.eventName != "AccountCreated" && evt.eventName != "AccountCreationError")
+            return;
         GameManager.gameEventHandler -= AccountCreated;
         if (evt.eventName == "AccountCreated")
         {

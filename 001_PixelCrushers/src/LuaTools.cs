@@ -88,7 +88,7 @@ public class LuaTools : MonoBehaviour
     public void MoveTo(string who, string where, string luaCodeOnArrival)
     {
         GameObject GO = GameObject.Find(who);
-        if (GO != null)
+        if (GO != null && GameObject.Find(where) != null)
         {
             MoveTo mover = GO.AddComponent<MoveTo>() as MoveTo;
             mover.destination = GameObject.Find(where).transform;
@@ -102,7 +102,7 @@ public class LuaTools : MonoBehaviour
     public void MoveToRotate(string who, string where, string luaCodeOnArrival)
     {
         GameObject GO = GameObject.Find(who);
-        if (GO != null)
+        if (GO != null && GameObject.Find(where) != null)
         {
             MoveToRotate mover = GO.AddComponent<MoveToRotate>() as MoveToRotate;
             mover.destination = GameObject.Find(where).transform;
@@ -198,12 +198,12 @@ public class LuaTools : MonoBehaviour
     }
 
     /// <summary>
-    /// The amount is floored before it is added, so 2.7 adds 2 and -1.5 adds -2.
+    /// The amount is floored before it is added and shown, so 2.7 adds 2 and -1.5 adds -2.
     /// </summary>
     public void AddNutrixperience(float value)
     {
         Singleton<DatasManager>.Instance.player.UpdateNutrixperience(Mathf.FloorToInt(value));
-        Singleton<GameManager>.Instance.TooltipManager.DisplayTooltip("DeckTooltip", string.Format(DialogueManager.GetLocalizedText("HUD_WIN_NUTRIXPERIENCE"), value), 2);
+        Singleton<GameManager>.Instance.TooltipManager.DisplayTooltip("DeckTooltip", string.Format(DialogueManager.GetLocalizedText("HUD_WIN_NUTRIXPERIENCE"), Mathf.FloorToInt(value)), 2);
     }
 
     public void AddManakeo(float value)
@@ -287,7 +287,8 @@ public class LuaTools : MonoBehaviour
 
     public void Snow(bool enabled)
     {
-        if(enabled)
+        // Snow falls only around a player.
+        if(enabled && GameObject.FindGameObjectWithTag("Player") != null)
         {
             // The prefab is loaded through Resources, so it must stay at
             // Resources/Prefabs/Engine/Snow.

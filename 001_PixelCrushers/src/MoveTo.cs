@@ -15,8 +15,8 @@ public class MoveTo : MonoBehaviour
 	// Use this for initialization
 	void Start () 
     {
-        // Static event: any character's arrival triggers this, so it unsubscribes first to run
-        // only once.
+        // Static event: every character's arrival raises it, so DestinationReached checks whose
+        // it is, then unsubscribes to run only once.
         CharacterManager.destinationReachedEvent += DestinationReached;
         _character = GetComponent<CharacterManager>();
 
@@ -31,6 +31,9 @@ public class MoveTo : MonoBehaviour
 
     public void DestinationReached(object o)
     {
+        if (o as GameObject != gameObject)
+            return;
+
         CharacterManager.destinationReachedEvent -= DestinationReached;
 
         if(!string.IsNullOrEmpty(luaCodeOnDestination))
@@ -39,5 +42,10 @@ public class MoveTo : MonoBehaviour
         }
 
         Destroy(this);
+    }
+
+    void OnDestroy()
+    {
+        CharacterManager.destinationReachedEvent -= DestinationReached;
     }
 }

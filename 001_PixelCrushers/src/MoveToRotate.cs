@@ -19,7 +19,7 @@ public class MoveToRotate : MonoBehaviour
         _character = GetComponent<CharacterManager>();
 
         // A temporary look-at point one unit in front of the destination; it is destroyed on
-        // arrival.
+        // arrival, or with this component.
         _lookAt = new GameObject();
         _lookAt.transform.position = destination.position + destination.forward;
 
@@ -33,7 +33,11 @@ public class MoveToRotate : MonoBehaviour
 
     public void DestinationReached(object o)
     {
-        // Triggered by the static rotation event of any RotationController.
+        // Triggered by the static rotation event of any RotationController; only the turn toward
+        // this look-at point counts.
+        if (o as Transform != _lookAt.transform)
+            return;
+
         RotationController.rotationReachedEvent -= DestinationReached;
 
         if(!string.IsNullOrEmpty(luaCodeOnDestination))
@@ -43,5 +47,11 @@ public class MoveToRotate : MonoBehaviour
 
         Destroy(_lookAt);
         Destroy(this);
+    }
+
+    void OnDestroy()
+    {
+        RotationController.rotationReachedEvent -= DestinationReached;
+        Destroy(_lookAt);
     }
 }

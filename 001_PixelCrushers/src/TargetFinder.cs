@@ -88,10 +88,9 @@ public class TargetFinder : MonoBehaviour
                         // Show Move To fx
                         RaycastHit fxHit = new RaycastHit();
                         // Casts straight down from the stop point to place the effect just above
-                        // the ground.
-                        Physics.Raycast(new Ray(_destinationIndicator.transform.position, -Vector3.up), out fxHit);
-
-                        Object.Instantiate(Resources.Load("Prefabs/Engine/MoveToFx"), fxHit.point + Vector3.up * 0.1f, Quaternion.identity);
+                        // the ground; with no ground below, no effect is shown.
+                        if(Physics.Raycast(new Ray(_destinationIndicator.transform.position, -Vector3.up), out fxHit))
+                            Object.Instantiate(Resources.Load("Prefabs/Engine/MoveToFx"), fxHit.point + Vector3.up * 0.1f, Quaternion.identity);
                     }
                 }
                 return;

@@ -1,6 +1,6 @@
 // Stand-in for the tweening library (namespace DG.Tweening): tweens and sequences that advance on
-// the engine clock (Engine.OnTick), ease, honour a delay, run OnComplete at their end and die with
-// their target.
+// the engine clock (Engine.OnTick), ease, honour a delay, run OnComplete at their end (not when
+// killed) and die with their target.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -83,7 +83,7 @@ namespace DG.Tweening
     /// sequence's interval or callback).</summary>
     public sealed class Tweener : Tween
     {
-        readonly Object _target;
+        internal readonly Object _target;
         readonly float _duration;
         readonly Func<Action<float>> _start;
         Action<float> _apply;
@@ -160,6 +160,13 @@ namespace DG.Tweening
         internal static void Add(Tween t) => _tweens.Add(t);
         internal static void Remove(Tween t) => _tweens.Remove(t);
 
+        /// <summary>Kills the running tweens of a target, without their OnComplete.</summary>
+        internal static void Kill(Object target)
+        {
+            foreach (Tween t in _tweens)
+                if (t is Tweener w && ReferenceEquals(w._target, target)) t._killed = true;
+        }
+
         /// <summary>Once a frame: every running tween not made in this frame advances by the frame's time.</summary>
         static void Update()
         {
@@ -188,6 +195,8 @@ namespace DG.Tweening
     public static class ShortcutExtensions
     {
         static Tweener To(Object target, float duration, Func<Action<float>> start) => new Tweener(target, duration, start);
+
+        public static void DOKill(this Component target) => DOTween.Kill(target);
 
         static float Lerp(float a, float b, float p) => a + (b - a) * p;
         static Vector2 Lerp(Vector2 a, Vector2 b, float p) => a + (b - a) * p;
